@@ -35,17 +35,23 @@ public class Exports
 
     private static void Layer(string gdb, string name, string kind, string geometryType, string srs, params string[] more)
     {
-        string[] args = { Directory.Exists(gdb) ? "-update" : "-f", Directory.Exists(gdb) ? "-update" : "OpenFileGDB",
-            gdb, Path.Combine(AppContext.BaseDirectory, "data", "shapes.csv"), "-oo", "KEEP_GEOM_COLUMNS=NO",
-            "-where", "Kind = '" + kind + "'", "-nln", name, "-nlt", geometryType };
-        Run("ogr2ogr", args.Concat(srs == null ? new string[0] : new[] { "-a_srs", srs }).Concat(more).ToArray());
-        // GDAL writes esriGeometryLine where the geodatabase's own type name is esriGeometryPolyline.
-        Run("ogrinfo", gdb, "-dialect", "SQLite", "-sql",
-            "UPDATE GDB_Items SET Definition = replace(Definition, '>esriGeometryLine<', '>esriGeometryPolyline<')");
+        // The layer's rows are the lines of data/shapes.csv whose Kind is kind.
+        string data = Path.Combine(AppContext.BaseDirectory, "data", "shapes");
+        string csv = Path.ChangeExtension(gdb, name + ".csv");
+        string[] lines = File.ReadAllLines(data + ".csv");
+        File.WriteAllLines(csv, lines.Take(1).Concat(lines.Where(line => line.Contains("," + kind + ","))));
+        File.Copy(data + ".csvt", csv + "t");
+        string[] target = Directory.Exists(gdb) ? new[] { "-update" } : new[] { "-f", "OpenFileGDB" };
+        string[] srsArgs = (srs == null) ? new string[0] : new[] { "-a_srs", srs };
+        Run("ogr2ogr", target.Concat(new[] { gdb, csv, "-oo", "KEEP_GEOM_COLUMNS=NO", "-nln", name, "-nlt", geometryType })
+            .Concat(srsArgs).Concat(more).ToArray());
     }
 
     private static string Export(string gdb, out DataSet result)
     {
+        // GDAL writes esriGeometryLine where the geodatabase's own type name is esriGeometryPolyline.
+        Run("ogrinfo", gdb, "-dialect", "SQLite", "-sql",
+            "UPDATE GDB_Items SET Definition = replace(Definition, '>esriGeometryLine<', '>esriGeometryPolyline<')");
         string outBase = Path.ChangeExtension(gdb, null);
         string output = Run("dotnet", Path.Combine(AppContext.BaseDirectory, "FileGDBIMP.dll"), gdb, outBase);
         result = new DataSet();
