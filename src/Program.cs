@@ -17,7 +17,7 @@ class FileGDBIMP
 
         //  Only run if there are arguments passed into the imp utility
         
-        if (args.Length > 0)
+        if (args.Length > 1)
         {
             dteOne = System.DateTime.Now;
             System.Console.Write("DS> Extracting Content ... ");
@@ -46,13 +46,9 @@ class FileGDBIMP
                 }
             }
 
-            //  If no dataset container exists, attempt the root search
+            //  Add the feature classes found at the root as well
             
-            if (tblNam.Count == 0)
-            {
-                // Root-level names are used only when no container gave a feature class.
-                tblNam.AddRange(datNam);
-            }
+            tblNam.AddRange(gdb.GetChildDatasets("\\", "Feature Class"));
 
             //  Begin converting dataset
             
@@ -357,6 +353,7 @@ class FileGDBIMP
                                             CopyDataFields(rec, clnPXYZ);
                                             break;
                                         case 10:
+                                        case 19:
                                             MultiPartShapeBuffer geoPXYZ = ((MultiPartShapeBuffer)(rec.GetGeometry()));
                                             List<Point> geoPXYZ_pnt = new List<Point>(geoPXYZ.Points);
                                             List<int> geoPXYZ_prt = new List<int>(geoPXYZ.Parts);
@@ -385,6 +382,7 @@ class FileGDBIMP
                                                 CopyDataFields(rec, clnPXYZ_row);
                                             }
                                             break;
+                                        case 8:
                                         case 20:
                                             // Write point buffer
                                             
@@ -402,7 +400,8 @@ class FileGDBIMP
 
                                                 Pnt.X = Points[i].x;
                                                 Pnt.Y = Points[i].y;
-                                                Pnt.Z = Zs[i];
+                                                // Two-dimensional multipoints have no Zs and store Z as 0.
+                                                Pnt.Z = (geoTyp == 20) ? Zs[i] : 0;
                                                 PointsList.Add(Pnt);
                                             }
 
@@ -460,6 +459,7 @@ class FileGDBIMP
                                     errRow["ErrCod"] = ex.Message;
                                 }
                             }
+                            recs.Close();
 
                             //  Remove the Shape_Part column if none of the features have parts
                             
@@ -552,16 +552,37 @@ class FileGDBIMP
                                 DatRow[col.ColumnName] = GeoRow.GetOID();
                                 break;
                             case "System.Single":
-                                DatRow[col.ColumnName] = GeoRow.GetFloat(col.ColumnName);
+                                try
+                                {
+                                    DatRow[col.ColumnName] = GeoRow.GetFloat(col.ColumnName);
+                                }
+                                catch
+                                {
+                                    DatRow[col.ColumnName] = 0;
+                                }
                                 break;
                             case "System.String":
                                 if ((col.DefaultValue == "DATE"))
                                 {
-                                    DatRow[col.ColumnName] = GeoRow.GetDate(col.ColumnName).ToString();
+                                    try
+                                    {
+                                        DatRow[col.ColumnName] = GeoRow.GetDate(col.ColumnName).ToString();
+                                    }
+                                    catch
+                                    {
+                                        DatRow[col.ColumnName] = "";
+                                    }
                                 }
                                 else if ((col.DefaultValue == "GUID"))
                                 {
-                                    DatRow[col.ColumnName] = GeoRow.GetGUID(col.ColumnName).ToString();
+                                    try
+                                    {
+                                        DatRow[col.ColumnName] = GeoRow.GetGUID(col.ColumnName).ToString();
+                                    }
+                                    catch
+                                    {
+                                        DatRow[col.ColumnName] = "";
+                                    }
                                 }
                                 else
                                 {

@@ -27,6 +27,8 @@ namespace Esri.FileGDB
             List<int> parts = new List<int>();
             ReadParts(geometry, points, zs, parts);
             bool hasZ = Gdal.OGR_G_Is3D(geometry) != 0;
+            // A two-dimensional shape has no Zs.
+            double[] zArray = hasZ ? zs.ToArray() : null;
             ShapeBuffer shape;
             int shapeType;
             // GDAL's flat geometry types: 1 point, 2 line string, 3 polygon, 4 multipoint,
@@ -38,17 +40,17 @@ namespace Esri.FileGDB
                     shapeType = hasZ ? 9 : 1;
                     break;
                 case 4:
-                    shape = new MultiPointShapeBuffer { NumPoints = points.Count, Points = points.ToArray(), Zs = zs.ToArray() };
+                    shape = new MultiPointShapeBuffer { NumPoints = points.Count, Points = points.ToArray(), Zs = zArray };
                     shapeType = hasZ ? 20 : 8;
                     break;
                 case 2:
                 case 5:
-                    shape = new MultiPartShapeBuffer { Points = points.ToArray(), Parts = parts.ToArray(), Zs = zs.ToArray() };
+                    shape = new MultiPartShapeBuffer { Points = points.ToArray(), Parts = parts.ToArray(), Zs = zArray };
                     shapeType = hasZ ? 10 : 3;
                     break;
                 case 3:
                 case 6:
-                    shape = new MultiPartShapeBuffer { Points = points.ToArray(), Parts = parts.ToArray(), Zs = zs.ToArray() };
+                    shape = new MultiPartShapeBuffer { Points = points.ToArray(), Parts = parts.ToArray(), Zs = zArray };
                     shapeType = hasZ ? 19 : 5;
                     break;
                 default:

@@ -170,6 +170,13 @@ namespace Esri.FileGDB
         {
             return GetEnumerator();
         }
+
+        /// <summary>Ends the search: the table reads all its rows again from the start.</summary>
+        public void Close()
+        {
+            Gdal.OGR_L_SetAttributeFilter(layer, null);
+            Gdal.OGR_L_ResetReading(layer);
+        }
     }
 
     public class Row

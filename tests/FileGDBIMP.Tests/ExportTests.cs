@@ -28,6 +28,8 @@ public class Exports
         Layer(atRoot, "LineZ", "linez", "MULTILINESTRINGZ", "EPSG:32633");
         Layer(atRoot, "MPts", "mpointz", "MULTIPOINTZ", "EPSG:32633");
         Layer(atRoot, "Poly", "polygon", "POLYGON", "EPSG:32633");
+        Layer(atRoot, "MPts2", "mpoint", "MULTIPOINT", "EPSG:32633");
+        Layer(atRoot, "PolyZ", "polygonz", "POLYGONZ", "EPSG:32633");
         Layer(atRoot, "NoSrs", "point", "POINT", null);
         Output = Export(withDataset, out WithDataset);
         Export(atRoot, out AtRoot);
@@ -88,17 +90,17 @@ public class ExportTests : IClassFixture<Exports>
         DataSet ds = exports.WithDataset;
         Assert.StartsWith("DS> Extracting Content ... ", exports.Output);
         Assert.Equal("ds", ds.DataSetName);
-        Assert.Equal(new[] { "_ALLERR_", "_ALLPRJ_", "_ALLPTS_", "Ds_Roads", "Ds_Pts" }, ds.Tables.Cast<DataTable>().Select(t => t.TableName));
+        Assert.Equal(new[] { "_ALLERR_", "_ALLPRJ_", "_ALLPTS_", "Ds_Roads", "Ds_Pts", "Loose" }, ds.Tables.Cast<DataTable>().Select(t => t.TableName));
         Assert.Equal("Main", ds.Tables["Ds_Roads"].Rows[0]["Name"]);
         Assert.Equal("3 4 0", Vertex(ds, (int)ds.Tables["Ds_Pts"].Rows[1]["_CRDBEG_"]));
     }
 
     [Fact]
-    public void LayersComeFromFeatureDatasetsElseFromTheRootLeavingOutEmptyOnesAndOnesWithoutWkid()
+    public void LayersComeFromFeatureDatasetsAndTheRootLeavingOutEmptyOnesAndOnesWithoutWkid()
     {
         // \Loose stands at the root beside Ds, \Ds\Empty has no rows, \NoSrs has no WKID.
-        Assert.Equal(new[] { "Ds_Roads", "Ds_Pts" }, Column(exports.WithDataset.Tables["_ALLPRJ_"], "TblNam"));
-        Assert.Equal(new[] { "PtZ", "LineZ", "MPts", "Poly" }, Column(exports.AtRoot.Tables["_ALLPRJ_"], "TblNam"));
+        Assert.Equal(new[] { "Ds_Roads", "Ds_Pts", "Loose" }, Column(exports.WithDataset.Tables["_ALLPRJ_"], "TblNam"));
+        Assert.Equal(new[] { "PtZ", "LineZ", "MPts", "Poly", "MPts2", "PolyZ" }, Column(exports.AtRoot.Tables["_ALLPRJ_"], "TblNam"));
         Assert.Null(exports.AtRoot.Tables["NoSrs"]);
     }
 
@@ -110,6 +112,7 @@ public class ExportTests : IClassFixture<Exports>
         Assert.Equal(new[] { "1-3 1 of 2", "4-5 2 of 2", "6-7 1 of 1", "8-9 1 of 1" }, Parts(ds.Tables["Ds_Roads"]));
         Assert.Equal("5 5 0", Vertex(ds, 4));
         Assert.Equal(new[] { "10-10", "11-11" }, Parts(ds.Tables["Ds_Pts"]));
+        Assert.Equal(new[] { "12-12", "13-13" }, Parts(ds.Tables["Loose"]));
         Assert.Equal(new[] { "1-1", "2-2" }, Parts(root.Tables["PtZ"]));
         Assert.Equal("4 5 6", Vertex(root, 2));
         Assert.Equal(new[] { "3-5" }, Parts(root.Tables["LineZ"]));
@@ -118,16 +121,22 @@ public class ExportTests : IClassFixture<Exports>
         Assert.Equal("7 8 9", Vertex(root, 8));
         Assert.Equal(new[] { "9-13 1 of 2", "14-17 2 of 2" }, Parts(root.Tables["Poly"]));
         Assert.Equal("2 2 0", Vertex(root, 14));
-        Assert.Equal(17, root.Tables["_ALLPTS_"].Rows.Count);
+        Assert.Equal(new[] { "18-18 1 of 2", "19-19 2 of 2" }, Parts(root.Tables["MPts2"]));
+        Assert.Equal("2 2 0", Vertex(root, 19));
+        Assert.Equal(new[] { "20-23" }, Parts(root.Tables["PolyZ"]));
+        Assert.Equal("4 4 3", Vertex(root, 22));
+        Assert.Equal(23, root.Tables["_ALLPTS_"].Rows.Count);
     }
 
     [Fact]
     public void ProjectionRowsDescribeEachLayer()
     {
-        Assert.Equal(new[] { "Ds_Roads 0 21 0 21 0 0 Polyline 3 4326", "Ds_Pts 1 3 2 4 0 0 Point 2 4326" },
+        Assert.Equal(new[] { "Ds_Roads 0 21 0 21 0 0 Polyline 3 4326", "Ds_Pts 1 3 2 4 0 0 Point 2 4326",
+            "Loose 1 3 2 4 0 0 Point 2 4326" },
             Rows(exports.WithDataset.Tables["_ALLPRJ_"]));
         Assert.Equal(new[] { "PtZ 1 4 2 5 3 6 Point 2 32633", "LineZ 0 2 0 2 1 3 Polyline 1 32633",
-            "MPts 1 7 2 8 3 9 Point 1 32633", "Poly 0 10 0 10 0 0 Polygon 1 32633" },
+            "MPts 1 7 2 8 3 9 Point 1 32633", "Poly 0 10 0 10 0 0 Polygon 1 32633",
+            "MPts2 1 2 1 2 0 0 Point 1 32633", "PolyZ 0 4 0 4 1 3 Polygon 1 32633" },
             Rows(exports.AtRoot.Tables["_ALLPRJ_"]));
     }
 
@@ -143,15 +152,13 @@ public class ExportTests : IClassFixture<Exports>
     }
 
     [Fact]
-    public void UncaughtNullReadsAreLoggedAndCaughtOnesBecomeZero()
+    public void NullNumbersBecomeZeroAndNullDatesEmpty()
     {
         DataTable roads = exports.WithDataset.Tables["Ds_Roads"];
-        Assert.Equal(new[] { @"\Ds\Roads", @"\Ds\Roads" }, Column(exports.WithDataset.Tables["_ALLERR_"], "TblNam"));
-        Assert.Contains("Width", (string)exports.WithDataset.Tables["_ALLERR_"].Rows[0]["ErrCod"]);
-        Assert.Contains("Opened", (string)exports.WithDataset.Tables["_ALLERR_"].Rows[1]["ErrCod"]);
-        // The null Width of Side stops its row there; the null Speed of Lane is read as 0.
-        Assert.Equal("6 7 2 line Side 1    DATE 1 of 1", string.Join(" ", roads.Rows[2].ItemArray));
-        Assert.Equal("8 9 3 line Lane 1 2.5 0 7 DATE 1 of 1", string.Join(" ", roads.Rows[3].ItemArray));
+        // Side has a null Width (Single), Lane a null Speed (Double) and a null Opened (Date).
+        Assert.Equal("6 7 2 line Side 1 0 30 5 " + new DateTime(2021, 3, 4) + " 1 of 1", string.Join(" ", roads.Rows[2].ItemArray));
+        Assert.Equal("8 9 3 line Lane 1 2.5 0 7  1 of 1", string.Join(" ", roads.Rows[3].ItemArray));
+        Assert.Empty(exports.WithDataset.Tables["_ALLERR_"].Rows);
         Assert.Empty(exports.AtRoot.Tables["_ALLERR_"].Rows);
     }
 
