@@ -12,20 +12,20 @@ class FileGDBIMP
     {
         Geodatabase gdb;
         string gdbPath;
-        string xsdPath;
-        DateTime dteOne;
+        string outPath;
+        DateTime dteBgn;
 
         //  Only run if there are arguments passed into the imp utility
         
         if (args.Length > 1)
         {
-            dteOne = System.DateTime.Now;
+            dteBgn = System.DateTime.Now;
             System.Console.Write("DS> Extracting Content ... ");
             
             gdbPath = args[0];
             // The second argument is used as a base path, with ".xsd" and ".xml" appended when
             // writing.
-            xsdPath = args[1];   // Output path for the .xsd and .xml files
+            outPath = args[1];   // Output path for the .xsd and .xml files
 
             //  Open the geodatabase
             
@@ -94,7 +94,6 @@ class FileGDBIMP
                 // allPtr is shared by all layers, because every layer's vertices go into the one
                 // _ALLPTS_ table.
                 int allPtr = 0;
-                string tblEpsStr;
 
                 //  Enumerate through layers
                 
@@ -112,7 +111,7 @@ class FileGDBIMP
                     tblDef.Normalize();
                     XmlElement tblEle = tblDef.DocumentElement;
                     XmlNodeList tblSrs = tblEle.GetElementsByTagName("WKID");
-                    XmlElement tblWkt = ((XmlElement)(tblEle.SelectSingleNode("ShapeType")));
+                    XmlElement tblShpTyp = ((XmlElement)(tblEle.SelectSingleNode("ShapeType")));
                     XmlElement tblWkd = ((XmlElement)(tblSrs[0]));
                     // Only layers whose definition carries a WKID get a shape type. Without one,
                     // tblShp stays empty and the layer is skipped entirely.
@@ -121,7 +120,7 @@ class FileGDBIMP
                         tblEps = Convert.ToInt32(tblWkd.InnerText);
                         // Shape types not listed here also leave tblShp empty, so those layers are
                         // skipped.
-                        switch (tblWkt.InnerText)
+                        switch (tblShpTyp.InnerText)
                         {
                             case "esriGeometryPoint":
                                 tblShp = "Point";
@@ -474,13 +473,13 @@ class FileGDBIMP
 
                 //  Write the schema, data
                 
-                tblEpsStr = (xsdPath + ".xsd");
-                string tblPntStr = (xsdPath + ".xml");
-                dst.WriteXmlSchema(tblEpsStr);
-                dst.WriteXml(tblPntStr);
+                string xsdPath = outPath + ".xsd";
+                string xmlPath = outPath + ".xml";
+                dst.WriteXmlSchema(xsdPath);
+                dst.WriteXml(xmlPath);
             }
             gdb.Close();
-            Console.Write((DateTime.Now.Subtract(dteOne).TotalSeconds).ToString("0.0000 Seconds"));
+            Console.Write((DateTime.Now.Subtract(dteBgn).TotalSeconds).ToString("0.0000 Seconds"));
         }
         // The process always ends with exit code 0, including when no arguments were given.
         System.Environment.Exit(0);
