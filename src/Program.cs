@@ -19,8 +19,8 @@ class FileGDBIMP
         
         if (args.Length > 1)
         {
-            dteBgn = System.DateTime.Now;
-            System.Console.Write("DS> Extracting Content ... ");
+            dteBgn = DateTime.Now;
+            Console.Write("DS> Extracting Content ... ");
             
             gdbPath = args[0];
             // The second argument is used as a base path, with ".xsd" and ".xml" appended when
@@ -247,7 +247,7 @@ class FileGDBIMP
                                     // as a little-endian 16-bit value. The cases below are chosen
                                     // by that value, and each one casts to the buffer class it
                                     // expects.
-                                    int geoTyp = BitConverter.ToInt16(((byte[])(geoShp.shapeBuffer)), 0);
+                                    int geoTyp = BitConverter.ToInt16(geoShp.shapeBuffer, 0);
                                     switch (geoTyp)
                                     {
                                         case 1:
@@ -387,7 +387,7 @@ class FileGDBIMP
                                             
                                             MultiPointShapeBuffer MultiPoint = ((MultiPointShapeBuffer)(rec.GetGeometry()));
                                             int NumPoints = MultiPoint.NumPoints;
-                                            Esri.FileGDB.Point[] Points = MultiPoint.Points;
+                                            Point[] Points = MultiPoint.Points;
                                             double[] Zs = MultiPoint.Zs;
 
                                             // Each vertex of a multipoint becomes its own output
@@ -442,7 +442,6 @@ class FileGDBIMP
                                             }
                                             break;
                                         case 50:
-                                            ShapeBuffer General = rec.GetGeometry();
                                             break;
                                         case 54:
                                             break;
@@ -482,7 +481,7 @@ class FileGDBIMP
             Console.Write((DateTime.Now.Subtract(dteBgn).TotalSeconds).ToString("0.0000 Seconds"));
         }
         // The process always ends with exit code 0, including when no arguments were given.
-        System.Environment.Exit(0);
+        Environment.Exit(0);
     }
 
     /// <summary>
